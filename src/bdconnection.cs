@@ -1,3 +1,4 @@
+using System.Configuration;
 using System.Data.SqlClient;
 
 namespace Pelvino.BD
@@ -8,6 +9,6 @@ namespace Pelvino.BD
     public class bdconnection
     {
         //Database connection
-        public static SqlConnection connection = new SqlConnection("Data Source=192.168.56.10;DATABASE=pelvino;User ID=sa; Password=<PASSWORD>;");
+        public static SqlConnection connection = new SqlConnection(ConfigurationManager.ConnectionStrings["pelvino"].ConnectionString);
     }
 }
