@@ -39,8 +39,7 @@ namespace Pelvino.BD
             esdeveniment.meet = meet;
             esdeveniment.imatge = imatge;
 
-            // The entity stays added to the shared Orm.bd context even when the save below fails,
-            // so it is still part of any later SaveChanges on that context.
+            //El programa afegeix a la base de dades un nou esdeveniment
             Orm.bd.esdeveniments.Add(esdeveniment);
 
             //Comprovar que la inserció s'ha efectuat correctament
@@ -73,6 +72,12 @@ namespace Pelvino.BD
             {
                 MessageBox.Show("Error: " + error);
                 bool_insert = false;
+            }
+            //Si no s'ha desat, el registre surt del context compartit
+            finally
+            {
+                if (Orm.bd.Entry(esdeveniment).State == System.Data.Entity.EntityState.Added)
+                    Orm.bd.Entry(esdeveniment).State = System.Data.Entity.EntityState.Detached;
             }
 
             return bool_insert;
@@ -121,6 +126,12 @@ namespace Pelvino.BD
                 MessageBox.Show(comprobarTryCatch(amb));
                 bool_insert = false;
             }
+            //Si no s'ha desat, el registre surt del context compartit
+            finally
+            {
+                if (Orm.bd.Entry(esdeveniment).State == System.Data.Entity.EntityState.Added)
+                    Orm.bd.Entry(esdeveniment).State = System.Data.Entity.EntityState.Detached;
+            }
 
             return bool_insert;
         }
@@ -153,6 +164,12 @@ namespace Pelvino.BD
                 MessageBox.Show(comprobarTryCatch(amb));
                 bool_insert = false;
             }
+            //Si no s'ha desat, el registre surt del context compartit
+            finally
+            {
+                if (Orm.bd.Entry(documento).State == System.Data.Entity.EntityState.Added)
+                    Orm.bd.Entry(documento).State = System.Data.Entity.EntityState.Detached;
+            }
 
             return bool_insert;
         }
@@ -183,6 +200,12 @@ namespace Pelvino.BD
                 SqlException amb = (SqlException)bd.InnerException.InnerException;
                 MessageBox.Show(comprobarTryCatch(amb));
                 bool_insert = false;
+            }
+            //Si no s'ha desat, el registre surt del context compartit
+            finally
+            {
+                if (Orm.bd.Entry(valoraciones).State == System.Data.Entity.EntityState.Added)
+                    Orm.bd.Entry(valoraciones).State = System.Data.Entity.EntityState.Detached;
             }
 
             return bool_insert;
