@@ -73,11 +73,9 @@ namespace Pelvino.BD
                 MessageBox.Show("Error: " + error);
                 bool_insert = false;
             }
-            //Si no s'ha desat, el registre surt del context compartit
             finally
             {
-                if (Orm.bd.Entry(esdeveniment).State == System.Data.Entity.EntityState.Added)
-                    Orm.bd.Entry(esdeveniment).State = System.Data.Entity.EntityState.Detached;
+                treurePendent(esdeveniment);
             }
 
             return bool_insert;
@@ -126,11 +124,9 @@ namespace Pelvino.BD
                 MessageBox.Show(comprobarTryCatch(amb));
                 bool_insert = false;
             }
-            //Si no s'ha desat, el registre surt del context compartit
             finally
             {
-                if (Orm.bd.Entry(esdeveniment).State == System.Data.Entity.EntityState.Added)
-                    Orm.bd.Entry(esdeveniment).State = System.Data.Entity.EntityState.Detached;
+                treurePendent(esdeveniment);
             }
 
             return bool_insert;
@@ -164,11 +160,9 @@ namespace Pelvino.BD
                 MessageBox.Show(comprobarTryCatch(amb));
                 bool_insert = false;
             }
-            //Si no s'ha desat, el registre surt del context compartit
             finally
             {
-                if (Orm.bd.Entry(documento).State == System.Data.Entity.EntityState.Added)
-                    Orm.bd.Entry(documento).State = System.Data.Entity.EntityState.Detached;
+                treurePendent(documento);
             }
 
             return bool_insert;
@@ -201,11 +195,9 @@ namespace Pelvino.BD
                 MessageBox.Show(comprobarTryCatch(amb));
                 bool_insert = false;
             }
-            //Si no s'ha desat, el registre surt del context compartit
             finally
             {
-                if (Orm.bd.Entry(valoraciones).State == System.Data.Entity.EntityState.Added)
-                    Orm.bd.Entry(valoraciones).State = System.Data.Entity.EntityState.Detached;
+                treurePendent(valoraciones);
             }
 
             return bool_insert;
@@ -340,6 +332,13 @@ namespace Pelvino.BD
         {
             List<comunitats> comunitatsLlista = Orm.bd.comunitats.Select(comunitats => comunitats).ToList();
             return comunitatsLlista;
+        }
+
+        //Si el registre no s'ha desat, surt del context compartit perquè no torni a fallar al següent desament
+        private static void treurePendent(object registre)
+        {
+            if (Orm.bd.Entry(registre).State == System.Data.Entity.EntityState.Added)
+                Orm.bd.Entry(registre).State = System.Data.Entity.EntityState.Detached;
         }
 
         //Comprovar tots els possibles errors que es poden donar a la base de dades
