@@ -8,6 +8,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Microsoft.Data.Sqlite;
 
+byte[] collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
 var db = new SqliteConnection("Data Source=:memory:;Foreign Keys=True");
 db.Open();
 foreach (var file in args)
@@ -48,7 +49,7 @@ void Serve(NetworkStream s)
             if (type == 0x12) PreLogin(w);
             else if (type == 0x10)
             {
-                Token(w, 0xE3, new byte[] { 7, 5, 0x09, 0x04, 0xD0, 0x00, 0x34, 0 });
+                Token(w, 0xE3, [7, 5, .. collation, 0]);
                 var name = Encoding.Unicode.GetBytes("SQL Server");
                 Token(w, 0xAD, [1, 0x74, 0, 0, 4, (byte)(name.Length / 2), .. name, 0x0A, 0x32, 0x06, 0x40]);
                 Done(w, 0xFD, 0, 0);
@@ -68,12 +69,11 @@ void Serve(NetworkStream s)
         }
         // Reply packets of 4096 bytes at the most
         var reply = o.ToArray();
-        for (int at = 0, id = 1; at < reply.Length || at == 0; at += 4088, id++)
+        for (int at = 0, id = 1; at < reply.Length; at += 4088, id++)
         {
             int n = Math.Min(4088, reply.Length - at);
             s.Write([4, (byte)(at + n == reply.Length ? 1 : 0), (byte)((n + 8) >> 8), (byte)(n + 8), 0, 0, (byte)id, 0]);
             s.Write(reply, at, n);
-            if (n == 0) break;
         }
     }
 }
@@ -115,7 +115,7 @@ void Rpc(BinaryReader r, BinaryWriter w)
             case 0x2A:
                 r.ReadByte();
                 var bytes = r.ReadBytes(r.ReadByte());
-                value = bytes.Length == 0 ? null : new DateTime(1, 1, 1).AddDays(Little(bytes, 5, 3)).AddTicks(Little(bytes, 0, 5)).ToString("yyyy-MM-dd HH:mm:ss.fffffff");
+                value = bytes.Length == 0 ? null : DateTime.MinValue.AddDays(Little(bytes, 5, 3)).AddTicks(Little(bytes, 0, 5)).ToString("yyyy-MM-dd HH:mm:ss.fffffff");
                 break;
             case 0x29:
                 r.ReadByte();
@@ -172,16 +172,19 @@ void Execute(BinaryWriter w, string sql, Dictionary<string, object> values, byte
         do
         {
             if (reader.FieldCount == 0) continue;
-            // Each column's TDS type comes from its declared type in SQLite
-            var types = Enumerable.Range(0, reader.FieldCount).Select(i => reader.GetDataTypeName(i).ToUpperInvariant()).ToArray();
+            // Each column's TDS type (datetime2, time, int, nvarchar) comes from its declared type in SQLite
+            var types = Enumerable.Range(0, reader.FieldCount).Select(i => reader.GetDataTypeName(i).ToUpperInvariant() switch
+            {
+                var d when d.Contains("DATE") => 0x2A,
+                var d when d.Contains("TIME") => 0x29,
+                var d when d.Contains("INT") => 0x26,
+                _ => 0xE7
+            }).ToArray();
             t.Write((byte)0x81); t.Write((ushort)types.Length);
             for (int i = 0; i < types.Length; i++)
             {
                 t.Write(0); t.Write((ushort)1);
-                if (types[i].Contains("DATE")) t.Write([0x2A, 7]);
-                else if (types[i].Contains("TIME")) t.Write([0x29, 7]);
-                else if (types[i].Contains("INT")) t.Write([0x26, 4]);
-                else t.Write([0xE7, 0x40, 0x1F, 0x09, 0x04, 0xD0, 0x00, 0x34]);
+                t.Write(types[i] == 0x26 ? [0x26, 4] : types[i] == 0xE7 ? [0xE7, 0x40, 0x1F, .. collation] : new byte[] { (byte)types[i], 7 });
                 t.Write((byte)reader.GetName(i).Length); t.Write(reader.GetName(i).ToCharArray());
             }
             long rows = 0;
@@ -191,22 +194,28 @@ void Execute(BinaryWriter w, string sql, Dictionary<string, object> values, byte
                 for (int i = 0; i < types.Length; i++)
                 {
                     var value = reader.GetValue(i);
-                    bool isNull = value is DBNull;
-                    if (types[i].Contains("DATE") || types[i].Contains("TIME"))
+                    if (value is DBNull)
                     {
-                        bool isDate = types[i].Contains("DATE");
-                        var date = isNull ? default : isDate ? DateTime.Parse((string)value, CultureInfo.InvariantCulture) : default;
-                        long ticks = isNull ? 0 : isDate ? date.TimeOfDay.Ticks : TimeSpan.Parse((string)value, CultureInfo.InvariantCulture).Ticks;
-                        t.Write((byte)(isNull ? 0 : isDate ? 8 : 5));
-                        if (!isNull) t.Write(BitConverter.GetBytes(ticks), 0, 5);
-                        if (!isNull && isDate) t.Write(BitConverter.GetBytes((int)(date.Date - new DateTime(1, 1, 1)).TotalDays), 0, 3);
+                        if (types[i] == 0xE7) t.Write((ushort)0xFFFF);
+                        else t.Write((byte)0);
                     }
-                    else if (types[i].Contains("INT"))
+                    else if (types[i] == 0x2A)
                     {
-                        t.Write((byte)(isNull ? 0 : 4));
-                        if (!isNull) t.Write(Convert.ToInt32(value));
+                        var date = DateTime.Parse((string)value, CultureInfo.InvariantCulture);
+                        t.Write((byte)8);
+                        t.Write(BitConverter.GetBytes(date.TimeOfDay.Ticks), 0, 5);
+                        t.Write(BitConverter.GetBytes((int)(date.Date - DateTime.MinValue).TotalDays), 0, 3);
                     }
-                    else if (isNull) t.Write((ushort)0xFFFF);
+                    else if (types[i] == 0x29)
+                    {
+                        t.Write((byte)5);
+                        t.Write(BitConverter.GetBytes(TimeSpan.Parse((string)value, CultureInfo.InvariantCulture).Ticks), 0, 5);
+                    }
+                    else if (types[i] == 0x26)
+                    {
+                        t.Write((byte)4);
+                        t.Write(Convert.ToInt32(value));
+                    }
                     else
                     {
                         var text = Encoding.Unicode.GetBytes(Convert.ToString(value, CultureInfo.InvariantCulture));
