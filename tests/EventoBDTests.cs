@@ -40,11 +40,13 @@ namespace Pelvino.Tests
             return crida();
         }
 
-        static SqlException ErrorSql(string sql, int id)
+        //SQL directe per bdconnection; torna l'error del servidor, o null
+        static SqlException ExecutaSql(string sql, int id, int soci = 1)
         {
             if (bdconnection.connection.State != ConnectionState.Open) bdconnection.connection.Open();
             SqlCommand command = new SqlCommand(sql, bdconnection.connection);
             command.Parameters.AddWithValue("@id", id);
+            command.Parameters.AddWithValue("@soci", soci);
             return (SqlException)Record.Exception(() => command.ExecuteNonQuery());
         }
 
@@ -105,14 +107,8 @@ namespace Pelvino.Tests
         {
             int id = Nou("Assistència ");
             int abans = EventoBD.SelectAssistits().Count;
-            if (bdconnection.connection.State != ConnectionState.Open) bdconnection.connection.Open();
             foreach (int soci in new[] { 1, 2 })
-            {
-                SqlCommand command = new SqlCommand("INSERT INTO assistir (id_soci, id_esdeveniment, quantitat_persones, valoracio) VALUES (@soci, @id, 3, 4)", bdconnection.connection);
-                command.Parameters.AddWithValue("@soci", soci);
-                command.Parameters.AddWithValue("@id", id);
-                command.ExecuteNonQuery();
-            }
+                Assert.Null(ExecutaSql("INSERT INTO assistir (id_soci, id_esdeveniment, quantitat_persones, valoracio) VALUES (@soci, @id, 3, 4)", id, soci));
             Assert.Equal(new[] { 1, 2 }, EventoBD.SelectAssistir(EventoBD.SelectEsdeveniment(id)).Select(a => a.id_soci).OrderBy(s => s));
             Assert.Equal(abans + 2, EventoBD.SelectAssistits().Count);
             Assert.Subset(EventoBD.SelectComunitats().Select(c => c.nom).ToHashSet(), new[] { "Barcelona", "Girona" }.ToHashSet());
@@ -141,10 +137,10 @@ namespace Pelvino.Tests
         {
             int id = Nou("Errors ");
             string valoracio = "INSERT INTO valoracions (id_soci, id_esdeveniment, valoracio) VALUES (2, @id, 1)";
-            Assert.Null(ErrorSql(valoracio, id));
-            Assert.Equal("Registre duplicat", EventoBD.comprobarTryCatch(ErrorSql(valoracio, id)));
-            Assert.Equal("Registre té dades repetides", EventoBD.comprobarTryCatch(ErrorSql("INSERT INTO documents (nom, ruta, id_esdeveniment) VALUES ('a', 'b', @id)", -1)));
-            SqlException nul = ErrorSql("INSERT INTO socis (nom) VALUES (NULL)", id);
+            Assert.Null(ExecutaSql(valoracio, id));
+            Assert.Equal("Registre duplicat", EventoBD.comprobarTryCatch(ExecutaSql(valoracio, id)));
+            Assert.Equal("Registre té dades repetides", EventoBD.comprobarTryCatch(ExecutaSql("INSERT INTO documents (nom, ruta, id_esdeveniment) VALUES ('a', 'b', @id)", -1)));
+            SqlException nul = ExecutaSql("INSERT INTO socis (nom) VALUES (NULL)", id);
             Assert.Equal("515 - " + nul.Message, EventoBD.comprobarTryCatch(nul));
         }
     }
