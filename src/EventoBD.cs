@@ -54,9 +54,9 @@ namespace Pelvino.BD
             catch (System.Data.Entity.Infrastructure.DbUpdateException bd)
             {
                 // The SqlException sits two InnerException levels below the DbUpdateException; its
-                // Number chooses the message in comprobarTryCatch.
-                SqlException amb = (SqlException)bd.InnerException.InnerException;
-                MessageBox.Show(comprobarTryCatch(amb));
+                // Number chooses the message in comprobarTryCatch. Any other cause shows the exception.
+                SqlException amb = bd.InnerException?.InnerException as SqlException;
+                MessageBox.Show(amb != null ? comprobarTryCatch(amb) : "Error: " + bd);
                 bool_insert = false;
             }
             //Comprovar si hi ha algun error a la validació de dades
@@ -120,8 +120,8 @@ namespace Pelvino.BD
             //Comprovar si hi ha algun error a la base de dades
             catch (System.Data.Entity.Infrastructure.DbUpdateException bd)
             {
-                SqlException amb = (SqlException)bd.InnerException.InnerException;
-                MessageBox.Show(comprobarTryCatch(amb));
+                SqlException amb = bd.InnerException?.InnerException as SqlException;
+                MessageBox.Show(amb != null ? comprobarTryCatch(amb) : "Error: " + bd);
                 bool_insert = false;
             }
             finally
@@ -156,8 +156,8 @@ namespace Pelvino.BD
             //Comprovar si hi ha algun error a la base de dades
             catch (System.Data.Entity.Infrastructure.DbUpdateException bd)
             {
-                SqlException amb = (SqlException)bd.InnerException.InnerException;
-                MessageBox.Show(comprobarTryCatch(amb));
+                SqlException amb = bd.InnerException?.InnerException as SqlException;
+                MessageBox.Show(amb != null ? comprobarTryCatch(amb) : "Error: " + bd);
                 bool_insert = false;
             }
             finally
@@ -191,8 +191,8 @@ namespace Pelvino.BD
             //Comprovar si hi ha algun error a la base de dades
             catch (System.Data.Entity.Infrastructure.DbUpdateException bd)
             {
-                SqlException amb = (SqlException)bd.InnerException.InnerException;
-                MessageBox.Show(comprobarTryCatch(amb));
+                SqlException amb = bd.InnerException?.InnerException as SqlException;
+                MessageBox.Show(amb != null ? comprobarTryCatch(amb) : "Error: " + bd);
                 bool_insert = false;
             }
             finally
@@ -258,8 +258,15 @@ namespace Pelvino.BD
             // Remove throws.
             esdeveniment = SelectEsdeveniment(id);
             Orm.bd.esdeveniments.Remove(esdeveniment);
-            // Save errors are not caught here and reach the caller.
-            Orm.bd.SaveChanges();
+            // Save errors are not caught here and reach the caller; the event then stays in Orm.bd as it was.
+            try
+            {
+                Orm.bd.SaveChanges();
+            }
+            finally
+            {
+                treurePendent(esdeveniment);
+            }
             // Returns the id that was passed in, not a value read back from the database.
             return id;
         }
@@ -273,12 +280,8 @@ namespace Pelvino.BD
 
         public static void DeleteValoracions(esdeveniments esdeveniment)
         {
-            valoracions valoracio = new valoracions();
-
-            // Only the first rating of the event is removed; with none, Remove receives null and
-            // throws.
-            valoracio = SelectValoracio(esdeveniment);
-            Orm.bd.valoracions.Remove(valoracio);
+            //Esborra totes les valoracions de l'esdeveniment; si no en té cap, no fa res
+            Orm.bd.valoracions.RemoveRange(SelectValoracions(esdeveniment));
             Orm.bd.SaveChanges();
         }
 
@@ -334,11 +337,13 @@ namespace Pelvino.BD
             return comunitatsLlista;
         }
 
-        //Si el registre no s'ha desat, surt del context compartit perquè no torni a fallar al següent desament
+        //Si el registre no s'ha desat o esborrat, el context compartit el torna a deixar com era perquè no torni a fallar al següent desament
         private static void treurePendent(object registre)
         {
             if (Orm.bd.Entry(registre).State == System.Data.Entity.EntityState.Added)
                 Orm.bd.Entry(registre).State = System.Data.Entity.EntityState.Detached;
+            else if (Orm.bd.Entry(registre).State == System.Data.Entity.EntityState.Deleted)
+                Orm.bd.Entry(registre).State = System.Data.Entity.EntityState.Unchanged;
         }
 
         //Comprovar tots els possibles errors que es poden donar a la base de dades

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Data.Entity.Infrastructure;
 using System.Data.Entity.Validation;
 using System.Data.SqlClient;
 using System.Linq;
@@ -91,7 +92,8 @@ namespace Pelvino.Tests
             Assert.Equal(2, EventoBD.SelectValoracions(esdeveniment).Count);
             Assert.Equal(id, EventoBD.SelectValoracio(esdeveniment).id_esdeveniment);
             EventoBD.DeleteValoracions(esdeveniment);
-            Assert.Single(EventoBD.SelectValoracions(esdeveniment));
+            Assert.Empty(EventoBD.SelectValoracions(esdeveniment));
+            EventoBD.DeleteValoracions(esdeveniment);
         }
 
         [Fact]
@@ -100,6 +102,12 @@ namespace Pelvino.Tests
             int id = Nou("Esborrat ");
             Assert.Equal(id, EventoBD.Delete(id));
             Assert.Null(EventoBD.SelectEsdeveniment(id));
+
+            //Un esborrat rebutjat no ha de fer fallar els desaments següents
+            int valorat = Nou("Valorat ");
+            Assert.Null(ExecutaSql("INSERT INTO valoracions (id_soci, id_esdeveniment, valoracio) VALUES (@soci, @id, 2)", valorat));
+            Assert.ThrowsAny<DbUpdateException>(() => EventoBD.Delete(valorat));
+            Assert.True(Inserir("Després " + Guid.NewGuid()));
         }
 
         [Fact]
