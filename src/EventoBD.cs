@@ -340,10 +340,11 @@ namespace Pelvino.BD
         //Si el registre no s'ha desat o esborrat, el context compartit el torna a deixar com era perquè no torni a fallar al següent desament
         private static void treurePendent(object registre)
         {
-            if (Orm.bd.Entry(registre).State == System.Data.Entity.EntityState.Added)
-                Orm.bd.Entry(registre).State = System.Data.Entity.EntityState.Detached;
-            else if (Orm.bd.Entry(registre).State == System.Data.Entity.EntityState.Deleted)
-                Orm.bd.Entry(registre).State = System.Data.Entity.EntityState.Unchanged;
+            System.Data.Entity.Infrastructure.DbEntityEntry entrada = Orm.bd.Entry(registre);
+            if (entrada.State == System.Data.Entity.EntityState.Added)
+                entrada.State = System.Data.Entity.EntityState.Detached;
+            else if (entrada.State == System.Data.Entity.EntityState.Deleted)
+                entrada.State = System.Data.Entity.EntityState.Unchanged;
         }
 
         //Comprovar tots els possibles errors que es poden donar a la base de dades
