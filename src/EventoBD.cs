@@ -51,12 +51,12 @@ namespace Pelvino.BD
                 Orm.bd.SaveChanges();
             }
             //Comprovar si hi ha algun error a la base de dades
-            catch (System.Data.Entity.Infrastructure.DbUpdateException bd)
+            catch (System.Data.Entity.Infrastructure.DbUpdateException errorBd)
             {
                 // The SqlException sits two InnerException levels below the DbUpdateException; its
                 // Number chooses the message in comprobarTryCatch. Any other cause shows the exception.
-                SqlException amb = bd.InnerException?.InnerException as SqlException;
-                MessageBox.Show(amb != null ? comprobarTryCatch(amb) : "Error: " + bd);
+                SqlException errorSql = errorBd.InnerException?.InnerException as SqlException;
+                MessageBox.Show(errorSql != null ? comprobarTryCatch(errorSql) : "Error: " + errorBd);
                 bool_insert = false;
             }
             //Comprovar si hi ha algun error a la validació de dades
@@ -118,10 +118,10 @@ namespace Pelvino.BD
                 Orm.bd.SaveChanges();
             }
             //Comprovar si hi ha algun error a la base de dades
-            catch (System.Data.Entity.Infrastructure.DbUpdateException bd)
+            catch (System.Data.Entity.Infrastructure.DbUpdateException errorBd)
             {
-                SqlException amb = bd.InnerException?.InnerException as SqlException;
-                MessageBox.Show(amb != null ? comprobarTryCatch(amb) : "Error: " + bd);
+                SqlException errorSql = errorBd.InnerException?.InnerException as SqlException;
+                MessageBox.Show(errorSql != null ? comprobarTryCatch(errorSql) : "Error: " + errorBd);
                 bool_insert = false;
             }
             finally
@@ -154,10 +154,10 @@ namespace Pelvino.BD
                 Orm.bd.SaveChanges();
             }
             //Comprovar si hi ha algun error a la base de dades
-            catch (System.Data.Entity.Infrastructure.DbUpdateException bd)
+            catch (System.Data.Entity.Infrastructure.DbUpdateException errorBd)
             {
-                SqlException amb = bd.InnerException?.InnerException as SqlException;
-                MessageBox.Show(amb != null ? comprobarTryCatch(amb) : "Error: " + bd);
+                SqlException errorSql = errorBd.InnerException?.InnerException as SqlException;
+                MessageBox.Show(errorSql != null ? comprobarTryCatch(errorSql) : "Error: " + errorBd);
                 bool_insert = false;
             }
             finally
@@ -189,10 +189,10 @@ namespace Pelvino.BD
                 Orm.bd.SaveChanges();
             }
             //Comprovar si hi ha algun error a la base de dades
-            catch (System.Data.Entity.Infrastructure.DbUpdateException bd)
+            catch (System.Data.Entity.Infrastructure.DbUpdateException errorBd)
             {
-                SqlException amb = bd.InnerException?.InnerException as SqlException;
-                MessageBox.Show(amb != null ? comprobarTryCatch(amb) : "Error: " + bd);
+                SqlException errorSql = errorBd.InnerException?.InnerException as SqlException;
+                MessageBox.Show(errorSql != null ? comprobarTryCatch(errorSql) : "Error: " + errorBd);
                 bool_insert = false;
             }
             finally
@@ -348,12 +348,12 @@ namespace Pelvino.BD
         }
 
         //Comprovar tots els possibles errors que es poden donar a la base de dades
-        public static string comprobarTryCatch(SqlException amb)
+        public static string comprobarTryCatch(SqlException errorSql)
         {
             string error;
             // The Number values are SQL Server error numbers; 2601 and 2627 both give the same
             // duplicate message.
-            switch (amb.Number)
+            switch (errorSql.Number)
             {
                 case 2:
                     error = "Error del servidor";
@@ -373,7 +373,7 @@ namespace Pelvino.BD
                 default:
                     // Unlisted numbers show the raw number and server message, so no error is
                     // hidden.
-                    error = amb.Number + " - " + amb.Message;
+                    error = errorSql.Number + " - " + errorSql.Message;
                     break;
             }
 
