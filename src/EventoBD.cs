@@ -253,10 +253,9 @@ namespace Pelvino.BD
         //Esborra l'esdeveniment amb el id especificat a la funció
         public static int Delete(int id)
         {
-            esdeveniments esdeveniment = new esdeveniments();
             // The entity comes from Orm.bd, so Remove can act on it; a missing id gives null and
             // Remove throws.
-            esdeveniment = SelectEsdeveniment(id);
+            esdeveniments esdeveniment = SelectEsdeveniment(id);
             Orm.bd.esdeveniments.Remove(esdeveniment);
             // Save errors are not caught here and reach the caller; the event then stays in Orm.bd as it was.
             try
